@@ -1,0 +1,26 @@
+namespace prireDex
+{
+    partial class SpeedMeter
+    {
+        private System.ComponentModel.IContainer components;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Name = "SpeedMeter";
+            this.Size = new System.Drawing.Size(400, 400);
+            this.ResumeLayout(false);
+        }
+    }
+}
