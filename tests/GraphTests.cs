@@ -1,0 +1,81 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace prireDex.Tests
+{
+    public class GraphTests
+    {
+        // Drives the control's own protected handlers, as the window system does.
+        private static void Raise(Graph gGraph, string strHandler, EventArgs eaArgs)
+        {
+            typeof(Graph).GetMethod(strHandler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(gGraph, new object[] { eaArgs });
+        }
+
+        private static void Mouse(Graph gGraph, string strHandler, MouseButtons mbButton, int iX, int iY)
+        {
+            Raise(gGraph, strHandler, new MouseEventArgs(mbButton, 1, iX, iY, 0));
+        }
+
+        [Fact]
+        public void NodesAndEdgesAreAddedAndDeleted()
+        {
+            Graph gGraph = new Graph();
+            Node nA = gGraph.AddNode("a", false);
+            Node nB = gGraph.AddNode("b", true, 10, 20);
+            Node nC = new Node();
+            gGraph.AddNode(nC);
+            Assert.Equal(new double[] { 0, 1, 2 }, new[] { nA.ID, nB.ID, nC.ID });
+            Assert.Equal(new Point(10, 20), new Point((int)nB.X, (int)nB.Y));
+            Assert.True(nB.ManuallyFixed);
+            Assert.Same(nB, gGraph.GetNode(1));
+
+            Edge eAB = gGraph.AddEdge(nA, nB, 50);
+            Edge eCD = gGraph.AddEdge(2, 7, 30);
+            Assert.Same(nC, eCD.From);
+            Assert.Equal(7, eCD.To.ID);
+            Assert.Equal(4, gGraph.GetNodes().Length);
+            Assert.Throws<ArgumentException>(() => gGraph.AddEdge(nA, new Node(), 10));
+            Assert.Equal(new[] { eAB }, gGraph.GetEdge(nB, nA));
+
+            gGraph.AddEdge(nB, nC, 10);
+            gGraph.DeleteNode(nC);
+            Assert.Equal(new[] { eAB }, gGraph.GetEdges());
+            gGraph.AddEdge(nB, gGraph.GetNode(7), 10);
+            gGraph.DeleteNode(7);
+            Assert.Equal(new[] { eAB }, gGraph.GetEdges());
+            Assert.Equal(new[] { nA, nB }, gGraph.GetNodes());
+
+            gGraph.DeleteEdge(nB, nA);
+            Assert.Empty(gGraph.GetEdges());
+            gGraph.ClearAll();
+            Assert.Empty(gGraph.GetNodes());
+        }
+
+        [Fact]
+        public void MousePicksDragsAndPans()
+        {
+            Graph gGraph = new Graph();
+            Node nNode = gGraph.AddNode("n", false, 100, 100);
+            Node nClicked = new Node();
+            gGraph.OnNodeMouseDown += (oSender, ncArgs) => nClicked = ncArgs.ClickedNode;
+
+            Mouse(gGraph, "OnMouseDown", MouseButtons.Left, 300, 300);
+            Assert.Null(nClicked);
+            gGraph.NodeDragEnabled = true;
+            Mouse(gGraph, "OnMouseDown", MouseButtons.Left, 105, 100);
+            Assert.Same(nNode, nClicked);
+            Mouse(gGraph, "OnMouseMove", MouseButtons.Left, 150, 160);
+            Mouse(gGraph, "OnMouseUp", MouseButtons.Left, 170, 180);
+            Assert.Equal(new PointF(170, 180), new PointF((float)nNode.X, (float)nNode.Y));
+            Assert.False(nNode.Fixed);
+
+            Mouse(gGraph, "OnMouseDown", MouseButtons.Right, 10, 10);
+            Mouse(gGraph, "OnMouseMove", MouseButtons.Right, 40, 30);
+            Assert.Equal(30, gGraph.HorizontalDrawingOffset);
+            Assert.Equal(20, gGraph.VerticalDrawingOffset);
+        }
+    }
+}
