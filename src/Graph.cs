@@ -442,7 +442,7 @@ namespace prireDex
 				
 				bmGraphImage = new System.Drawing.Bitmap((int)(dmaxX - dminX), (int)(dmaxY - dminY));
 				
-				this.Update(Graphics.FromImage(bmGraphImage));
+				this.Update(Graphics.FromImage(bmGraphImage), false);
 			}
 			finally
 			{
@@ -507,13 +507,13 @@ namespace prireDex
 			}
 		}
 		
-		private void Update(Graphics gfxGraphics)
+		private void Update(Graphics gfxGraphics, bool bShowStatus)
 		{
-			// With ControlStyles.Opaque the system paints no background, so every pass fills it
-			// here first.
-			gfxGraphics.FillRectangle((new System.Drawing.Pen(this.BackColor)).Brush, 0, 0, this.Width, this.Height);
+			// With ControlStyles.Opaque the system paints no background, so every pass fills its
+			// whole surface here first.
+			gfxGraphics.Clear(this.BackColor);
 			
-			if (!bDrawingToImage)
+			if (!bShowStatus)
 			{
 				int i = 0;
 				iEdgesDrawnToImage = 0;
@@ -923,7 +923,7 @@ namespace prireDex
 		
 		private void GraphControlGUI_Paint(object sender, PaintEventArgs e)
 		{
-			this.Update(e.Graphics);
+			this.Update(e.Graphics, this.bDrawingToImage);
 		}
 		
 		private double CalculateStress(Edge eEdge)

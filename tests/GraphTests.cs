@@ -77,5 +77,26 @@ namespace prireDex.Tests
             Assert.Equal(30, gGraph.HorizontalDrawingOffset);
             Assert.Equal(20, gGraph.VerticalDrawingOffset);
         }
+
+        [Fact]
+        public void DrawToBitmapDrawsTheGraphOnBackColor()
+        {
+            Graph gGraph = new Graph();
+            gGraph.BackColor = Color.Black;
+            gGraph.HorizontalDrawingOffset = 7;
+            Node nHello = gGraph.AddNode("hello", false, 20, 20);
+            gGraph.AddEdge(nHello, gGraph.AddNode("world", false, 520, 320), 100).Color = Color.Yellow;
+
+            Bitmap bmImage = gGraph.DrawToBitmap();
+
+            // The offsets put the box of "hello" at (150, 150) and its centre 20 - 150 + half its
+            // size away, so the edge's middle lies 250, 150 further.
+            Size szHello = TextRenderer.MeasureText("hello", gGraph.Font);
+            Assert.Equal(Color.DarkBlue.ToArgb(), bmImage.GetPixel(150, 150).ToArgb());
+            Assert.Equal(Color.SlateBlue.ToArgb(), bmImage.GetPixel(151, 151).ToArgb());
+            Assert.Equal(Color.Yellow.ToArgb(), bmImage.GetPixel(400 + szHello.Width / 2, 300 + szHello.Height / 2).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), bmImage.GetPixel(bmImage.Width - 1, bmImage.Height - 1).ToArgb());
+            Assert.Equal(7, gGraph.HorizontalDrawingOffset);
+        }
     }
 }
