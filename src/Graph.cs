@@ -821,7 +821,7 @@ namespace prireDex
 		
 		public void DrawGrid(int iWidth, int iHeight, int iX, int iY, int iEdgeLength)
 		{
-			int iOldNodes = this.alNodes.Count;
+			List<Node> liNodes = new List<Node>();
 			
 			if (iWidth < 1 || iHeight < 1)
 			{
@@ -832,7 +832,7 @@ namespace prireDex
 			{
 				for (int y = 0; y < iWidth; y++)
 				{
-					AddNode("", false, x * iEdgeLength + iY, y * iEdgeLength + iX);
+					liNodes.Add(AddNode("", false, y * iEdgeLength + iX, x * iEdgeLength + iY));
 				}
 			}
 			
@@ -842,15 +842,13 @@ namespace prireDex
 				{
 					if (y != iWidth - 1)
 					{
-						// Edges are addressed by ID, on the assumption that the n-th new node
-						// receives ID iOldNodes + n. GetFreeID yields that when the existing IDs
-						// are exactly 0..Count-1. Example with iWidth 3: index x*3+y links to +1
-						// on its right and to +3 below.
-						AddEdge(x * iWidth + y + iOldNodes, x * iWidth + y + 1 + iOldNodes, iEdgeLength);
+						// Edges join the new nodes themselves, whatever IDs they got. Example with
+						// iWidth 3: index x*3+y links to +1 on its right and to +3 below.
+						AddEdge(liNodes[x * iWidth + y], liNodes[x * iWidth + y + 1], iEdgeLength);
 					}
 					if (x != iHeight - 1)
 					{
-						AddEdge(x * iWidth + y + iOldNodes, (x + 1) * iWidth + y + iOldNodes, iEdgeLength);
+						AddEdge(liNodes[x * iWidth + y], liNodes[(x + 1) * iWidth + y], iEdgeLength);
 					}
 				}
 			}
@@ -858,7 +856,7 @@ namespace prireDex
 		
 		public void DrawPoly(int iNodes, int iEdgelength, int iX, int iY)
 		{
-			int iOldNodes = this.alNodes.Count;
+			List<Node> liNodes = new List<Node>();
 			double dOmega = 360d / iNodes;
 			int iPosX;
 			int iPosY;
@@ -888,23 +886,23 @@ namespace prireDex
 			{
 				iPosY = (int)(Math.Sin(i * dOmega * 0.017453292519943295) * dRadius);
 				iPosX = (int)(Math.Cos(i * dOmega * 0.017453292519943295) * dRadius);
-				AddNode("", false, iPosY + iY, iPosX + iX);
+				liNodes.Add(AddNode("", false, iPosX + iX, iPosY + iY));
 			}
 			
 			for (int i = 0; i < iNodes - 1; i++)
 			{
-				AddEdge(i + iOldNodes, i + iOldNodes + 1, iEdgelength);
+				AddEdge(liNodes[i], liNodes[i + 1], iEdgelength);
 			}
 			// With two nodes the closing edge would duplicate the single edge already added.
 			if (iNodes > 2)
 			{
-				AddEdge(iOldNodes, iOldNodes + iNodes - 1, iEdgelength);
+				AddEdge(liNodes[0], liNodes[iNodes - 1], iEdgelength);
 			}
 		}
 		
 		public void DrawLine(int iXTo, int iYTo, int iXFrom, int iYFrom, int iNodes)
 		{
-			int iOldNodes = this.alNodes.Count;
+			List<Node> liNodes = new List<Node>();
 			// Nodes are spaced evenly, so each edge gets the total distance divided by iNodes - 1.
 			// Example: from (0,0) to (300,400) with 5 nodes gives steps of 75 and 100 and edge
 			// length 125.
@@ -913,10 +911,10 @@ namespace prireDex
 			double dLength = Math.Sqrt((iXTo - iXFrom) * (iXTo - iXFrom) + (iYTo - iYFrom) * (iYTo - iYFrom)) / (iNodes - 1);
 			for (int i = 0; i < iNodes; i++)
 			{
-				AddNode("", false, (int)(iXFrom + dMY * (i)), (int)(iYFrom + dMX * (i)));
+				liNodes.Add(AddNode("", false, (int)(iXFrom + dMY * (i)), (int)(iYFrom + dMX * (i))));
 				if (i != 0)
 				{
-					AddEdge(i - 1 + iOldNodes, i + iOldNodes, (int)dLength);
+					AddEdge(liNodes[i - 1], liNodes[i], (int)dLength);
 				}
 			}
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -76,6 +77,42 @@ namespace prireDex.Tests
             Mouse(gGraph, "OnMouseMove", MouseButtons.Right, 40, 30);
             Assert.Equal(30, gGraph.HorizontalDrawingOffset);
             Assert.Equal(20, gGraph.VerticalDrawingOffset);
+        }
+
+        [Fact]
+        public void ShapesJoinTheirOwnNodesWhereTheyAreDrawn()
+        {
+            Graph gGraph = new Graph();
+            gGraph.AddNode("k1", false);
+            gGraph.DeleteNode(gGraph.AddNode("k2", false));
+            gGraph.AddNode("k3", false);
+
+            AssertShape(gGraph, () => gGraph.DrawLine(300, 0, 100, 0, 3), 2, nNode => nNode.Y == 0 && new[] { 100d, 200, 300 }.Contains(nNode.X), 100);
+            AssertShape(gGraph, () => gGraph.DrawGrid(3, 2, 10, 20, 50), 7, nNode => new[] { 10d, 60, 110 }.Contains(nNode.X) && new[] { 20d, 70 }.Contains(nNode.Y), 50);
+            AssertShape(gGraph, () => gGraph.DrawPoly(6, 100, 300, 100), 6, nNode => Math.Abs(Distance(nNode.X, nNode.Y, 300, 100) - 100) < 1.5, 100);
+        }
+
+        private static double Distance(double dX1, double dY1, double dX2, double dY2)
+        {
+            return Math.Sqrt((dX1 - dX2) * (dX1 - dX2) + (dY1 - dY2) * (dY1 - dY2));
+        }
+
+        private static void AssertShape(Graph gGraph, Action aDraw, int iEdges, Func<Node, bool> fPlaced, double dLength)
+        {
+            Node[] arOldNodes = gGraph.GetNodes();
+            Edge[] arOldEdges = gGraph.GetEdges();
+            aDraw();
+            Node[] arNodes = gGraph.GetNodes().Except(arOldNodes).ToArray();
+            Edge[] arEdges = gGraph.GetEdges().Except(arOldEdges).ToArray();
+
+            Assert.All(arNodes, nNode => Assert.True(fPlaced(nNode), nNode.X + ", " + nNode.Y));
+            Assert.Equal(iEdges, arEdges.Length);
+            Assert.All(arEdges, eEdge =>
+            {
+                Assert.Contains(eEdge.From, arNodes);
+                Assert.Contains(eEdge.To, arNodes);
+                Assert.InRange(Distance(eEdge.From.X, eEdge.From.Y, eEdge.To.X, eEdge.To.Y), dLength - 2, dLength + 2);
+            });
         }
 
         [Fact]
