@@ -257,16 +257,20 @@ namespace prireDex
 		{
 			Node nNode = new Node();
 			nNode.ID = dID;
-			// BinarySearch gives reliable results only while alNodes stays ordered by ID under
-			// NodeComparer. The same ordering is relied on by GetFreeID.
+			// Every add keeps alNodes ordered by ID under NodeComparer, which BinarySearch here
+			// and in GetFreeID relies on.
 			int iIndex = this.alNodes.BinarySearch(nNode, this.nNodeComparer);
 			
 			if (iIndex < 0)
 			{
-				// The created node gets a random position, empty text and is not fixed. Its ID is
-				// overwritten with the requested one only after AddNode has already repainted.
+				// The created node gets a random position, empty text and is not fixed. It is then
+				// given the requested ID and moved to that ID's place in alNodes.
 				nNode = this.AddNode("", false);
+				mxNodeProtector.WaitOne();
+				this.alNodes.Remove(nNode);
 				nNode.ID = dID;
+				this.alNodes.Insert(~iIndex, nNode);
+				mxNodeProtector.ReleaseMutex();
 			}
 			else
 			{
@@ -288,7 +292,7 @@ namespace prireDex
 			nNode.Text = strText;
 			
 			mxNodeProtector.WaitOne();
-			this.alNodes.Add(nNode);
+			this.alNodes.Insert(~this.alNodes.BinarySearch(nNode, this.nNodeComparer), nNode);
 			mxNodeProtector.ReleaseMutex();
 			
 			this.CallRefresh();
@@ -301,7 +305,7 @@ namespace prireDex
 			// Any ID already on the passed node is replaced.
 			nNode.ID = this.GetFreeID();
 			mxNodeProtector.WaitOne();
-			this.alNodes.Add(nNode);
+			this.alNodes.Insert(~this.alNodes.BinarySearch(nNode, this.nNodeComparer), nNode);
 			mxNodeProtector.ReleaseMutex();
 			
 			this.CallRefresh();
@@ -318,7 +322,7 @@ namespace prireDex
 			nNode.Text = strText;
 			
 			mxNodeProtector.WaitOne();
-			this.alNodes.Add(nNode);
+			this.alNodes.Insert(~this.alNodes.BinarySearch(nNode, this.nNodeComparer), nNode);
 			mxNodeProtector.ReleaseMutex();
 			
 			this.CallRefresh();

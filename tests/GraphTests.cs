@@ -80,6 +80,23 @@ namespace prireDex.Tests
         }
 
         [Fact]
+        public void NodesStayOrderedByIdSoGetNodeFindsThem()
+        {
+            Graph gGraph = new Graph();
+            Node nFirst = gGraph.GetNode(1);
+            gGraph.GetNode(5);
+            gGraph.GetNode(3);
+            gGraph.GetNode(3);
+            gGraph.GetNode(5);
+            Assert.Same(nFirst, gGraph.GetNode(1));
+            Node nFresh = gGraph.AddNode("fresh", false);
+            gGraph.AddEdge(3, 5, 10);
+
+            Assert.Equal(new double[] { 1, 3, 4, 5 }, gGraph.GetNodes().Select(nNode => nNode.ID));
+            Assert.Equal(4, nFresh.ID);
+        }
+
+        [Fact]
         public void ShapesJoinTheirOwnNodesWhereTheyAreDrawn()
         {
             Graph gGraph = new Graph();
