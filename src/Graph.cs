@@ -94,15 +94,15 @@ namespace prireDex
 		{
 			set
 			{
-				if (dZoomPercentage > 0)
+				if (value > 0)
 				{
 					double dDiff = dZoomPercentage - value;
-					dZoomPercentage = value;
-					// The new zoom is stored before these lines, so both divisions use the new
-					// factor. Example: offset 0, last mouse X 100, zoom 100 set to 200 gives dDiff
-					// -100, and the horizontal offset becomes 0 - (-1 * (0/2 - 100/2)) = -50.
+					// Both divisions use the old factor, so the graph point under the last mouse
+					// position stays in place. Example: offset 0, last mouse X 100, zoom 100 set to
+					// 200 gives dDiff -100, and the horizontal offset becomes 0 - (-1 * (0 - 100)) = -100.
 					this.dVerticalDrawingOffset -= dDiff / 100 * (this.dVerticalDrawingOffset / (dZoomPercentage / 100) - (this.iMouseY / (dZoomPercentage / 100)));
 					this.dHorizentalDrawingOffset  -= dDiff / 100 * (this.dHorizentalDrawingOffset / (dZoomPercentage / 100) - (this.iMouseX / (dZoomPercentage / 100)));
+					dZoomPercentage = value;
 					this.CallRefresh();
 				}
 				else
@@ -238,8 +238,6 @@ namespace prireDex
 			this.dVerticalDrawingOffset = 0;
 			this.bScrollWithRightMouseButton = true;
 			
-			// The ZoomPercentage setter requires the stored zoom to be above 0, so this start
-			// value must stay positive.
 			this.dZoomPercentage = 100;
 			
 			this.Paint += new PaintEventHandler(this.GraphControlGUI_Paint);

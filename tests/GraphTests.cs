@@ -80,6 +80,28 @@ namespace prireDex.Tests
         }
 
         [Fact]
+        public void ZoomKeepsThePointUnderTheMouseAndRefusesZero()
+        {
+            Graph gGraph = new Graph();
+            gGraph.HorizontalDrawingOffset = 30;
+            gGraph.VerticalDrawingOffset = 20;
+            gGraph.ZoomWithPlusAndMinus = true;
+            Mouse(gGraph, "OnMouseMove", MouseButtons.None, 40, 30);
+
+            Raise(gGraph, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 40, 30, 120));
+            Assert.Equal(110, gGraph.ZoomPercentage, 6);
+            Raise(gGraph, "OnKeyPress", new KeyPressEventArgs('-'));
+            Assert.Equal(104.5, gGraph.ZoomPercentage, 6);
+            gGraph.ZoomPercentage = 200;
+            Assert.Equal(10, (40 - gGraph.HorizontalDrawingOffset) / 2, 6);
+            Assert.Equal(10, (30 - gGraph.VerticalDrawingOffset) / 2, 6);
+
+            Assert.Throws<Exception>(() => gGraph.ZoomPercentage = 0);
+            Assert.Equal(200, gGraph.ZoomPercentage);
+            Assert.Equal(20, gGraph.HorizontalDrawingOffset, 6);
+        }
+
+        [Fact]
         public void NodesStayOrderedByIdSoGetNodeFindsThem()
         {
             Graph gGraph = new Graph();
