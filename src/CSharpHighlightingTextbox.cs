@@ -23,6 +23,7 @@ namespace prireDex
             this.cKeywordColor = Color.Blue;
             this.cClassColor = Color.SkyBlue;
             this.cStringColor = Color.DarkRed;
+            this.arstrClasses = new String[0];
             this.CreateKeywords();
             this.CreateSeperators();
             this.TextChanged += this.CSharpHighlightingTextbox_TextChanged;
@@ -181,9 +182,9 @@ namespace prireDex
 
         /// <summary>
         /// The keyword and class arrays must be sorted with the default comparer for BinarySearch
-        /// to work. arstrClasses is only set by LoadClasses and stays null until then, in which
-        /// case BinarySearch throws. Words matching neither list are reset to ForeColor so color
-        /// left from an earlier edit is cleared.
+        /// to work. arstrClasses is empty until LoadClasses fills it, so no word is a class before.
+        /// Words matching neither list are reset to ForeColor so color left from an earlier edit
+        /// is cleared.
         /// </summary>
         private void FormatWord(String strWord, Int32 iIndex)
         {
@@ -205,9 +206,8 @@ namespace prireDex
 
         /// <summary>
         /// Yields the text before each separator, including empty strings between adjacent
-        /// separators. Text after the last separator is never yielded, so the last word of a line
-        /// stays uncolored until a separator follows it. Example: "a.bc " yields "a" at 0 and "bc"
-        /// at 2.
+        /// separators, and last the text after the last separator. Example: "a.bc" yields "a" at
+        /// 0 and "bc" at 2.
         /// </summary>
         private IEnumerable<String> GetWords(String strText)
         {
@@ -231,11 +231,12 @@ namespace prireDex
                 }
                 iCharIndex++;
             }
+            yield return stbNumber.ToString();
         }
 
         /// <summary>
-        /// Only these characters end a word; ',', ';' and '"' do not, so "x;" is a single word and
-        /// is not colored. The array is sorted because GetWords looks it up with BinarySearch.
+        /// Only these characters end a word; '"' does not. The array is sorted because GetWords
+        /// looks it up with BinarySearch.
         /// </summary>
         private void CreateSeperators()
         {
@@ -265,6 +266,8 @@ namespace prireDex
             lstSeperators.Add(">");
             lstSeperators.Add("=");
             lstSeperators.Add("?");
+            lstSeperators.Add(";");
+            lstSeperators.Add(",");
             this.arstrSeperators = lstSeperators.ToArray();
             Array.Sort(this.arstrSeperators);
         }

@@ -46,5 +46,17 @@ namespace prireDex.Tests
             }
             Assert.Equal(new[] { "{", "{", "        x", "    }" }, chtBox.Lines);
         }
+
+        [Fact]
+        public void WordsBeforeSemicolonAndAtTheEndAreColouredWithoutLoadedClasses()
+        {
+            CSharpHighlightingTextbox chtBox = CreateBox();
+            chtBox.Text = "x = null;\nelse";
+            chtBox.ReformatSource();
+
+            Assert.Equal(Color.Blue, ColorOf(chtBox, "null"));
+            Assert.Equal(Color.Blue, ColorOf(chtBox, "else"));
+            Assert.Equal(chtBox.ForeColor, ColorOf(chtBox, "x"));
+        }
     }
 }
