@@ -61,7 +61,9 @@ namespace prireDex.Tests
             Graph gGraph = new Graph();
             Node nNode = gGraph.AddNode("n", false, 100, 100);
             Node nClicked = new Node();
+            Node nReleased = null;
             gGraph.OnNodeMouseDown += (oSender, ncArgs) => nClicked = ncArgs.ClickedNode;
+            gGraph.OnNodeMouseUp += (oSender, ncArgs) => nReleased = ncArgs.ClickedNode;
 
             Mouse(gGraph, "OnMouseDown", MouseButtons.Left, 300, 300);
             Assert.Null(nClicked);
@@ -71,12 +73,38 @@ namespace prireDex.Tests
             Mouse(gGraph, "OnMouseMove", MouseButtons.Left, 150, 160);
             Mouse(gGraph, "OnMouseUp", MouseButtons.Left, 170, 180);
             Assert.Equal(new PointF(170, 180), new PointF((float)nNode.X, (float)nNode.Y));
+            Assert.Same(nNode, nReleased);
             Assert.False(nNode.Fixed);
 
             Mouse(gGraph, "OnMouseDown", MouseButtons.Right, 10, 10);
             Mouse(gGraph, "OnMouseMove", MouseButtons.Right, 40, 30);
             Assert.Equal(30, gGraph.HorizontalDrawingOffset);
             Assert.Equal(20, gGraph.VerticalDrawingOffset);
+        }
+
+        [Fact]
+        public void StressColoursAndLabelsEdges()
+        {
+            Graph gGraph = new Graph();
+            gGraph.Size = new Size(300, 100);
+            gGraph.BackColor = Color.Black;
+            gGraph.ChangeColorOnStress = true;
+            gGraph.ShowStress = true;
+            // Twice the wanted length is stress 1: colour (255, 225, 225) and the label "10".
+            gGraph.AddEdge(gGraph.AddNode("", false, 20, 50), gGraph.AddNode("", false, 220, 50), 100);
+            Bitmap bmImage = new Bitmap(300, 100);
+            gGraph.DrawToBitmap(bmImage, new Rectangle(0, 0, 300, 100));
+
+            Assert.Equal(Color.FromArgb(255, 225, 225).ToArgb(), bmImage.GetPixel(60, 50).ToArgb());
+            bool bLabelled = false;
+            for (int iX = 120; iX < 140; iX++)
+            {
+                for (int iY = 52; iY < 66; iY++)
+                {
+                    bLabelled |= bmImage.GetPixel(iX, iY).ToArgb() != Color.Black.ToArgb();
+                }
+            }
+            Assert.True(bLabelled);
         }
 
         [Fact]
