@@ -193,8 +193,8 @@ namespace prireDex.Tests
 
             Bitmap bmImage = gGraph.DrawToBitmap();
 
-            // The offsets put the box of "hello" at (150, 150) and its centre 20 - 150 + half its
-            // size away, so the edge's middle lies 250, 150 further.
+            // The offsets put the box of "hello" at (150, 150), so its centre lies at 150 plus half
+            // its size, and the edge's middle (250, 150) further on.
             Size szHello = TextRenderer.MeasureText("hello", gGraph.Font);
             Assert.Equal(Color.DarkBlue.ToArgb(), bmImage.GetPixel(150, 150).ToArgb());
             Assert.Equal(Color.SlateBlue.ToArgb(), bmImage.GetPixel(151, 151).ToArgb());
