@@ -87,16 +87,13 @@ namespace prireDex
                         {
                             stbLine.Append(this.strTab);
                         }
-                        // On a fresh empty line the caret is moved past the inserted indentation
-                        // so typing continues after it.
-                        if (this.Lines[iLineIndex] == "")
-                        {
-                            iSelectionStart += stbLine.Length; 
-                        }
                         // Existing leading whitespace is dropped rather than kept, so indenting
                         // the same line twice gives the same result.
                         stbLine.Append(this.SelectedText.TrimStart());  
                         String strLine = stbLine.ToString();
+                        // The caret moves with the line's text, so typing continues where it was,
+                        // past the indentation inserted on a fresh empty line.
+                        iSelectionStart += strLine.Length - this.SelectionLength;
                         this.SelectedText = strLine;
                     }
                 }

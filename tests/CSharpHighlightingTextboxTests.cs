@@ -38,13 +38,14 @@ namespace prireDex.Tests
         {
             CSharpHighlightingTextbox chtBox = CreateBox();
             chtBox.LoadClasses(new[] { typeof(Graph).Assembly });
-            chtBox.Text = "{\n{";
-            chtBox.Select(chtBox.TextLength, 0);
-            foreach (char cKey in "\nx\n}")
+            chtBox.Text = "{\n{\n}";
+            chtBox.Select(3, 0);
+            // The caret follows each re-indented line, so ';' lands after the '}' typed before it.
+            foreach (char cKey in "\nx\n};")
             {
                 chtBox.SelectedText = cKey.ToString();
             }
-            Assert.Equal(new[] { "{", "{", "        x", "    }" }, chtBox.Lines);
+            Assert.Equal(new[] { "{", "{", "        x", "    };", "}" }, chtBox.Lines);
         }
 
         [Fact]
