@@ -5,6 +5,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
+// libgdiplus measures and draws text with pango, which is not thread-safe: the controls are
+// tested one at a time, as on one UI thread.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace prireDex.Tests
 {
     public class GraphTests
