@@ -53,12 +53,12 @@ namespace prireDex
 
         public void FormatCurrentLine()
         {
-            this.FormatLine(this.GetLineFromCharIndex(this.SelectionStart));
+            this.FormatLine(this.Text.Take(this.SelectionStart).Count(cChar => cChar == '\n'));
         }
 
         public void IndentLineCurrentLine()
         {
-            this.IndentLine(this.GetLineFromCharIndex(this.SelectionStart));
+            this.IndentLine(this.Text.Take(this.SelectionStart).Count(cChar => cChar == '\n'));
         }
 
         /// <summary>
@@ -74,14 +74,14 @@ namespace prireDex
             Int32 iSelectionLength = this.SelectionLength;
             if (iLineIndex < this.Lines.Length)
             {
-                Int32 iCurrentLineCharIndex = this.GetFirstCharIndexFromLine(iLineIndex);
+                Int32 iCurrentLineCharIndex = this.Lines.Take(iLineIndex).Sum(strLine => strLine.Length + 1);
                 if (iCurrentLineCharIndex > 0)
                 {
                     if (this.Text[iCurrentLineCharIndex - 1] == '\n')
                     {
                         StringBuilder stbLine = new StringBuilder();
                         Int32 iLineIndention = this.GetLineIndention(iLineIndex);
-                        this.SelectionStart = this.GetFirstCharIndexFromLine(iLineIndex);
+                        this.SelectionStart = iCurrentLineCharIndex;
                         this.SelectionLength = this.Lines[iLineIndex].Length;
                         for (Int32 i = 0; i < iLineIndention; i++)
                         {
@@ -147,7 +147,7 @@ namespace prireDex
             if (iLineIndex < this.Lines.Length)
             {
                 this.bHighlighting = true;
-                Int32 iHighlighterAddition = this.GetFirstCharIndexFromLine(iLineIndex);
+                Int32 iHighlighterAddition = this.Lines.Take(iLineIndex).Sum(strLine => strLine.Length + 1);
                 Int32 iSelectionStart = this.SelectionStart;
                 Int32 iSelectionLength = this.SelectionLength;
                 foreach (String strWord in this.GetWords(this.Lines[iLineIndex]))
@@ -203,8 +203,9 @@ namespace prireDex
 
         /// <summary>
         /// Yields the text before each separator, including empty strings between adjacent
-        /// separators, and last the text after the last separator. Example: "a.bc" yields "a" at
-        /// 0 and "bc" at 2.
+        /// separators, and last the text after the last separator, where there is any. Example:
+        /// "a.bc" yields "a" at 0 and "bc" at 2. Mono's RichTextBox fails to paint after an empty
+        /// range at a line's end is coloured.
         /// </summary>
         private IEnumerable<String> GetWords(String strText)
         {
@@ -228,7 +229,10 @@ namespace prireDex
                 }
                 iCharIndex++;
             }
-            yield return stbNumber.ToString();
+            if (stbNumber.Length > 0)
+            {
+                yield return stbNumber.ToString();
+            }
         }
 
         /// <summary>

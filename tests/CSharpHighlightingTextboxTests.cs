@@ -38,14 +38,20 @@ namespace prireDex.Tests
         {
             CSharpHighlightingTextbox chtBox = CreateBox();
             chtBox.LoadClasses(new[] { typeof(Graph).Assembly });
-            chtBox.Text = "{\n{\n}";
-            chtBox.Select(3, 0);
+            // Only the first line wraps, so display lines and the text's lines differ.
+            chtBox.Width = 200;
+            chtBox.Text = "{ x x x x x x x x x x x x x x x x x x x x x x x x x x x x x x\n{";
+            chtBox.Select(chtBox.TextLength, 0);
             // The caret follows each re-indented line, so ';' lands after the '}' typed before it.
-            foreach (char cKey in "\nx\n};")
+            // The box repaints after each key, as on screen.
+            Bitmap bmScreen = new Bitmap(200, 100);
+            foreach (char cKey in "\nint a\n};\n}")
             {
                 chtBox.SelectedText = cKey.ToString();
+                chtBox.DrawToBitmap(bmScreen, new Rectangle(0, 0, 200, 100));
             }
-            Assert.Equal(new[] { "{", "{", "        x", "    };", "}" }, chtBox.Lines);
+            Assert.Equal(new[] { "{ x x x x x x x x x x x x x x x x x x x x x x x x x x x x x x", "{", "        int a", "    };", "}" }, chtBox.Lines);
+            Assert.Equal(Color.Blue, ColorOf(chtBox, "int"));
         }
 
         [Fact]
