@@ -444,7 +444,10 @@ namespace prireDex
 				
 				bmGraphImage = new System.Drawing.Bitmap((int)(dmaxX - dminX), (int)(dmaxY - dminY));
 				
-				this.Update(Graphics.FromImage(bmGraphImage), false);
+				using (Graphics gfxImage = Graphics.FromImage(bmGraphImage))
+				{
+					this.Update(gfxImage, false);
+				}
 			}
 			finally
 			{
@@ -631,10 +634,10 @@ namespace prireDex
 				this.nPicked = null;
 			}
 			
-			if (nPicked != null && bDragEnabled)
+			if (nPicked != null && bDragEnabled && e.Button == MouseButtons.Left)
 			{
-				// The node is fixed while dragged. Its previous Fixed flag is kept in bTempFixed
-				// and restored on left mouse up.
+				// The node is fixed while dragged with the left button. Its previous Fixed flag is
+				// kept in bTempFixed and restored on left mouse up.
 				this.bTempFixed = this.nPicked.Fixed;
 				this.nPicked.Fixed = true;
 				this.nPicked.X = e.X / (dZoomPercentage / 100) -  dHorizentalDrawingOffset/ (dZoomPercentage / 100);

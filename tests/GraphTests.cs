@@ -80,10 +80,13 @@ namespace prireDex.Tests
             Assert.Same(nNode, nReleased);
             Assert.False(nNode.Fixed);
 
-            Mouse(gGraph, "OnMouseDown", MouseButtons.Right, 10, 10);
-            Mouse(gGraph, "OnMouseMove", MouseButtons.Right, 40, 30);
+            // Only the left button drags, so a right press on the node does not pin it.
+            Mouse(gGraph, "OnMouseDown", MouseButtons.Right, 170, 180);
+            Mouse(gGraph, "OnMouseMove", MouseButtons.Right, 200, 200);
+            Mouse(gGraph, "OnMouseUp", MouseButtons.Right, 200, 200);
             Assert.Equal(30, gGraph.HorizontalDrawingOffset);
             Assert.Equal(20, gGraph.VerticalDrawingOffset);
+            Assert.False(nNode.Fixed);
         }
 
         [Fact]
