@@ -96,6 +96,8 @@ namespace prireDex
                 // centre; with 290 and Value 50 it is 145 degrees. Value is not clamped here.
                 rotation.RotateAt(fMaximumAngle * fPercentage / 100F, new PointF(iMiddleX, iMiddleY));
                 grfx.Transform = rotation;
+                // The Graphics keeps its own copy of the matrix.
+                rotation.Dispose();
                 // The needle is stretched into the dial's rectangle, so its picture must share the
                 // dial's frame and pivot.
                 grfx.DrawImage(imgNeedle,
