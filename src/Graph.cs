@@ -404,7 +404,7 @@ namespace prireDex
 					double dX, dY;
 					Size sTextSize = TextRenderer.MeasureText(this.alNodes[i].Text, this.Font);
 					dX = sTextSize.Width / 2;
-					dY = TextRenderer.MeasureText(this.alNodes[i].Text, this.Font).Height / 2;
+					dY = sTextSize.Height / 2;
 					
 					if ((this.alNodes[i].X + dX) * zoom > dmaxX)
 					{
@@ -472,15 +472,7 @@ namespace prireDex
 		
 		private void PaintNode(Node nNode, Graphics gfxGraphics)
 		{
-			Color colColor = System.Drawing.Color.Silver;
-			if (nNode.Fixed || nNode.ManuallyFixed)
-			{
-				colColor = nNode.NodeColor;
-			}
-			else
-			{
-				colColor = nNode.NodeColor;
-			}
+			Color colColor = nNode.NodeColor;
 			
 			Color colBorder = System.Drawing.Color.Black;
 			
@@ -498,7 +490,7 @@ namespace prireDex
 			{
 				Size szSize = TextRenderer.MeasureText(nNode.Text, this.Font);
 				
-				gfxGraphics.FillRectangle((new System.Drawing.Pen(colColor)).Brush, new System.Drawing.Rectangle(new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset), (int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), new Size(szSize.Width, szSize.Height)));
+				gfxGraphics.FillRectangle((new System.Drawing.Pen(colColor)).Brush, new System.Drawing.Rectangle(new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset), (int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), szSize));
 				gfxGraphics.DrawRectangle(new System.Drawing.Pen(colBorder), new System.Drawing.Rectangle(new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset), (int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), szSize));
 				
 				TextRenderer.DrawText(gfxGraphics, nNode.Text, this.Font, new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset) + 3,(int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), nNode.TextColor);
@@ -507,7 +499,7 @@ namespace prireDex
 			{
 				Size szSize = new Size(2, 2);
 				
-				gfxGraphics.FillRectangle((new System.Drawing.Pen(colColor)).Brush, new System.Drawing.Rectangle(new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset), (int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), new Size(szSize.Width, szSize.Height)));
+				gfxGraphics.FillRectangle((new System.Drawing.Pen(colColor)).Brush, new System.Drawing.Rectangle(new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset), (int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), szSize));
 				gfxGraphics.DrawRectangle(new System.Drawing.Pen(colBorder), new System.Drawing.Rectangle(new Point((int)(nNode.X * (dZoomPercentage / 100) - szSize.Width / 2 + dHorizentalDrawingOffset), (int)(nNode.Y * (dZoomPercentage / 100) - szSize.Height / 2 + dVerticalDrawingOffset)), szSize));
 			}
 		}
@@ -525,7 +517,7 @@ namespace prireDex
 				iNodesDrawnToImage = 0;
 				while (i < this.alEdges.Count)
 				{
-					Edge eEdge = (Edge)this.alEdges[i];
+					Edge eEdge = this.alEdges[i];
 					
 					Color ecColor;
 					
@@ -740,7 +732,7 @@ namespace prireDex
 				Edge eEdge;
 				for (int i = 0; i < this.alEdges.Count; i++)
 				{
-					eEdge = (Edge)this.alEdges[i];
+					eEdge = this.alEdges[i];
 					if (eEdge.To == nNode || eEdge.From == nNode)
 					{
 						mxNodeProtector.WaitOne();
@@ -768,7 +760,7 @@ namespace prireDex
 			{
 				for (int i = 0; i < this.alEdges.Count; i++)
 				{
-					Edge eTmp = (Edge)this.alEdges[i];
+					Edge eTmp = this.alEdges[i];
 					// Edges are matched in either direction, and every duplicate is removed.
 					if ((eTmp.To == nTo && eTmp.From == nFrom) || (eTmp.From == nTo && eTmp.To == nFrom))
 					{
@@ -911,8 +903,8 @@ namespace prireDex
 			// Nodes are spaced evenly, so each edge gets the total distance divided by iNodes - 1.
 			// Example: from (0,0) to (300,400) with 5 nodes gives steps of 75 and 100 and edge
 			// length 125.
-			double dMY = (double)(iXTo - iXFrom) / (double)(iNodes - 1);
-			double dMX = (double)(iYTo - iYFrom) / (double)(iNodes - 1);
+			double dMY = (double)(iXTo - iXFrom) / (iNodes - 1);
+			double dMX = (double)(iYTo - iYFrom) / (iNodes - 1);
 			double dLength = Math.Sqrt((iXTo - iXFrom) * (iXTo - iXFrom) + (iYTo - iYFrom) * (iYTo - iYFrom)) / (iNodes - 1);
 			for (int i = 0; i < iNodes; i++)
 			{
@@ -934,8 +926,7 @@ namespace prireDex
 			// Stress is the relative deviation from the wanted length in either direction.
 			// Example: length 100 with distance 150 or 50 both give 0.5. A length of 0 yields
 			// infinity or NaN, which Update clamps to 255.
-			double dDist = Convert.ToDouble(Math.Abs(Math.Sqrt((eEdge.From.X - eEdge.To.X) * (eEdge.From.X - eEdge.To.X) + (eEdge.From.Y - eEdge.To.Y) * (eEdge.From.Y - eEdge.To.Y)) / eEdge.Length - 1d));
-			return dDist;
+			return Math.Abs(Math.Sqrt((eEdge.From.X - eEdge.To.X) * (eEdge.From.X - eEdge.To.X) + (eEdge.From.Y - eEdge.To.Y) * (eEdge.From.Y - eEdge.To.Y)) / eEdge.Length - 1d);
 		}
 		
 		public void ClearAll()
