@@ -165,7 +165,7 @@ namespace prireDex
 			}
 		}
 		
-		private NodeClickedEventHandler nceEventHandler;
+		private NodeClickedEventHandler nceMouseDownEventHandler;
 		public event NodeClickedEventHandler OnNodeMouseDown
 		{
 			// Synchronized add and remove lock on the control instance, so concurrent
@@ -173,12 +173,12 @@ namespace prireDex
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				nceEventHandler += value;
+				nceMouseDownEventHandler += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				nceEventHandler -= value;
+				nceMouseDownEventHandler -= value;
 			}
 		}
 		
@@ -637,10 +637,10 @@ namespace prireDex
 				this.CallRefresh();
 			}
 			
-			if (nceEventHandler != null)
+			if (nceMouseDownEventHandler != null)
 			{
 				// Handlers receive a null ClickedNode when no node was close enough.
-				nceEventHandler(this, new NodeClickedEventArgs(e.Button, e.Clicks, e.X, e.Y, e.Delta, this.nPicked));
+				nceMouseDownEventHandler(this, new NodeClickedEventArgs(e.Button, e.Clicks, e.X, e.Y, e.Delta, this.nPicked));
 			}
 			
 			// The last mouse position feeds both right-button panning and the zoom offset
@@ -825,27 +825,27 @@ namespace prireDex
 				throw new ArgumentException("Specified values are out of range.");
 			}
 			
-			for (int x = 0;  x < iHeight; x++)
+			for (int y = 0;  y < iHeight; y++)
 			{
-				for (int y = 0; y < iWidth; y++)
+				for (int x = 0; x < iWidth; x++)
 				{
-					liNodes.Add(AddNode("", false, y * iEdgeLength + iX, x * iEdgeLength + iY));
+					liNodes.Add(AddNode("", false, x * iEdgeLength + iX, y * iEdgeLength + iY));
 				}
 			}
 			
-			for (int x = 0;  x < iHeight; x++)
+			for (int y = 0;  y < iHeight; y++)
 			{
-				for (int y = 0; y < iWidth; y++)
+				for (int x = 0; x < iWidth; x++)
 				{
-					if (y != iWidth - 1)
+					if (x != iWidth - 1)
 					{
 						// Edges join the new nodes themselves, whatever IDs they got. Example with
-						// iWidth 3: index x*3+y links to +1 on its right and to +3 below.
-						AddEdge(liNodes[x * iWidth + y], liNodes[x * iWidth + y + 1], iEdgeLength);
+						// iWidth 3: index y*3+x links to +1 on its right and to +3 below.
+						AddEdge(liNodes[y * iWidth + x], liNodes[y * iWidth + x + 1], iEdgeLength);
 					}
-					if (x != iHeight - 1)
+					if (y != iHeight - 1)
 					{
-						AddEdge(liNodes[x * iWidth + y], liNodes[(x + 1) * iWidth + y], iEdgeLength);
+						AddEdge(liNodes[y * iWidth + x], liNodes[(y + 1) * iWidth + x], iEdgeLength);
 					}
 				}
 			}
@@ -903,12 +903,12 @@ namespace prireDex
 			// Nodes are spaced evenly, so each edge gets the total distance divided by iNodes - 1.
 			// Example: from (0,0) to (300,400) with 5 nodes gives steps of 75 and 100 and edge
 			// length 125.
-			double dMY = (double)(iXTo - iXFrom) / (iNodes - 1);
-			double dMX = (double)(iYTo - iYFrom) / (iNodes - 1);
+			double dMX = (double)(iXTo - iXFrom) / (iNodes - 1);
+			double dMY = (double)(iYTo - iYFrom) / (iNodes - 1);
 			double dLength = Math.Sqrt((iXTo - iXFrom) * (iXTo - iXFrom) + (iYTo - iYFrom) * (iYTo - iYFrom)) / (iNodes - 1);
 			for (int i = 0; i < iNodes; i++)
 			{
-				liNodes.Add(AddNode("", false, (int)(iXFrom + dMY * (i)), (int)(iYFrom + dMX * (i))));
+				liNodes.Add(AddNode("", false, (int)(iXFrom + dMX * (i)), (int)(iYFrom + dMY * (i))));
 				if (i != 0)
 				{
 					AddEdge(liNodes[i - 1], liNodes[i], (int)dLength);
@@ -967,17 +967,17 @@ namespace prireDex
 		{
 			if (bZoomWithPlusAndMinus)
 			{
-				// '+' adds 10% of the current zoom and '-' removes 5%. Any other key leaves d at
-				// 0, so the setter keeps the offsets but still repaints.
-				double d = 0;
+				// '+' adds 10% of the current zoom and '-' removes 5%. Any other key leaves dStep
+				// at 0, so the setter keeps the offsets but still repaints.
+				double dStep = 0;
 				if (e.KeyChar == '+')
-					d = 1;
+					dStep = 1;
 				if (e.KeyChar == '-')
-					d = -0.5;
+					dStep = -0.5;
 				
-				if (this.dZoomPercentage + d * dZoomPercentage / 10 > 1)
+				if (this.dZoomPercentage + dStep * dZoomPercentage / 10 > 1)
 				{
-					this.ZoomPercentage += d * dZoomPercentage / 10;
+					this.ZoomPercentage += dStep * dZoomPercentage / 10;
 					Math.Round(ZoomPercentage, 4);
 				}
 				else
