@@ -211,13 +211,13 @@ namespace prireDex
         {
             this.iIteratorIndex = 0;
             Int32 iCharIndex = 0;
-            StringBuilder stbNumber = new StringBuilder();
+            StringBuilder stbWord = new StringBuilder();
             foreach (Char cChar in strText)
             {
                 if (Array.BinarySearch(this.arstrSeperators, cChar.ToString()) > -1)
                 {
-                    yield return stbNumber.ToString();
-                    stbNumber.Remove(0, stbNumber.Length);
+                    yield return stbWord.ToString();
+                    stbWord.Remove(0, stbWord.Length);
                     // Set only after the yield resumes, so while the caller's loop body runs
                     // iIteratorIndex still holds the start of the word just yielded. Moving this
                     // before the yield would shift every colored range.
@@ -225,13 +225,13 @@ namespace prireDex
                 }
                 else
                 {
-                    stbNumber.Append(cChar);
+                    stbWord.Append(cChar);
                 }
                 iCharIndex++;
             }
-            if (stbNumber.Length > 0)
+            if (stbWord.Length > 0)
             {
-                yield return stbNumber.ToString();
+                yield return stbWord.ToString();
             }
         }
 
@@ -394,8 +394,7 @@ namespace prireDex
 
         private void LoadClassesFromAssembly(System.Reflection.Assembly a, List<String> lstrClasses)
         {
-            Type[] arClasses1 = a.GetTypes();
-            foreach (Type c in arClasses1)
+            foreach (Type c in a.GetTypes())
             {
                 if (!lstrClasses.Contains(c.Name))
                 {
@@ -430,12 +429,12 @@ namespace prireDex
             {
                 return false;
             }
-            Boolean bIsNumber = strString.StartsWith("0x");
+            Boolean bIsHex = strString.StartsWith("0x");
             Char[] arChars = strString.Substring(2).ToCharArray();
-            for (Int32 i = 0; bIsNumber && i < arChars.Length; bIsNumber = this.IsHex(arChars[i]), i++)
+            for (Int32 i = 0; bIsHex && i < arChars.Length; bIsHex = this.IsHex(arChars[i]), i++)
             {
             }
-            return bIsNumber;
+            return bIsHex;
         }
 
         private void InitializeComponent()
