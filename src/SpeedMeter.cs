@@ -73,7 +73,7 @@ namespace prireDex
                         iWidth = Width;
                         // Keeps the aspect ratio; a 400x400 dial in a 200-wide control gets height
                         // 400 / (400 / 200) = 200.
-                        iHeight = (int)(iHeight / ((float)imgSpeedMeter.Width / (float)Width));
+                        iHeight = (int)(iHeight / ((float)imgSpeedMeter.Width / Width));
                     }
                 }
                 else
@@ -81,7 +81,7 @@ namespace prireDex
                     if (Height < iHeight)
                     {
                         iHeight = Height;
-                        iWidth = (int)(iWidth / ((float)imgSpeedMeter.Height / (float)Height));
+                        iWidth = (int)(iWidth / ((float)imgSpeedMeter.Height / Height));
                     }
                 }
                 // draw meter
